@@ -1,0 +1,152 @@
+using System;
+using System.Web.UI;
+using System.Web.UI.WebControls.WebParts;
+using Microsoft.SharePoint.WebPartPages;
+using Microsoft.SharePoint.Utilities;
+using System.Web.UI.HtmlControls;
+using System.ComponentModel;
+using System.Runtime.InteropServices;
+
+namespace GoogleMapWebPart
+{
+    [CLSCompliant(true),
+    Guid("d269a415-e85b-4260-8d96-ae0da51640f3")]
+    public class GoogleMapWebPart : Microsoft.SharePoint.WebPartPages.WebPart
+    {
+        private string jsArray = string.Empty;
+        private string jsCenter = string.Empty;
+
+        public GoogleMapWebPart()
+        {
+
+        }
+
+        [FriendlyName("List Name"), Category("Settings"), Bindable(true),
+        Description("List Name."), WebBrowsable(true), Personalizable(true),
+        Browsable(false), WebPartStorage(Storage.Shared), DefaultValue("")]
+        public string ListName { get; set; }
+
+        [FriendlyName("Long Field"), Category("Settings"), Bindable(true),
+        Description("Long Field located in the List."), WebBrowsable(true), Personalizable(true),
+        Browsable(true), WebPartStorage(Storage.Shared), DefaultValue("")]
+        public string LongField { get; set; }
+
+        [FriendlyName("Lat Field"), Category("Settings"), Bindable(true),
+        Description("Lat Field located in the List."), WebBrowsable(true), Personalizable(true),
+        Browsable(false), WebPartStorage(Storage.Shared), DefaultValue("")]
+        public string LatField { get; set; }
+        
+        [FriendlyName("API Key"), Category("Settings"), Bindable(true),
+        Description("Google API Key."), WebBrowsable(true), Personalizable(true),
+        Browsable(false), WebPartStorage(Storage.Shared), DefaultValue("")]
+        public string APIKey { get; set; }
+
+        [FriendlyName("Enable Wheel Zoom"), Category("Settings"), Bindable(true),
+        Description("Mouse Wheel Zoom."), WebBrowsable(true), Personalizable(true),
+        Browsable(false), WebPartStorage(Storage.Shared), DefaultValue("")]
+        public Boolean enableScrollWheelZoom { get; set; }
+
+        [FriendlyName("Enable Map Types"), Category("Settings"), Bindable(true),
+        Description("Map Types(Default,Satellite,Terrain)."), WebBrowsable(true), Personalizable(true),
+        Browsable(false), WebPartStorage(Storage.Shared), DefaultValue("")]
+        public Boolean enableMapTypes { get; set; }
+
+        [FriendlyName("ScrollControl"), Category("Settings"), Bindable(true),
+        Description("Map Scroll Control."), WebBrowsable(true), Personalizable(true),
+        Browsable(false), WebPartStorage(Storage.Shared), DefaultValue("")] 
+        public Boolean ScrollControl { get; set; }
+
+        protected override void CreateChildControls()
+        {
+            base.CreateChildControls();
+            LiteralControl lc1 = new LiteralControl();
+            LiteralControl lc2 = new LiteralControl();
+            try
+            {
+                //Web Part Properties
+                string height = this.Height.ToString() == "" ? "300px" : this.Height.ToString();
+                string width = this.Width.ToString() == "" ? "100%" : this.Width.ToString();
+                //Create Map Div
+                lc1.Text = "<div id='map_canvas' style='width:" + width + "; height:" + height + ";'></div>";
+                //Build JavaScript object
+                GetListAsString(ListName, ref jsArray, ref jsCenter);
+                //build Map from object
+                lc2.Text = "<script src='http://maps.google.com/maps?file=api&amp;v=2&amp;key=" + APIKey 
+                + "' type='text/javascript'></script><script type='text/javascript'>"
+                +"    function initializeGMap() " 
+                +"    {"
+                + "        if (GBrowserIsCompatible()) {"
+                + "        var map = new GMap2(document.getElementById('map_canvas'));"
+                + "        map.setCenter(" + jsCenter + ", 13);"
+                + "        " +  jsArray + " "
+                + (this.enableScrollWheelZoom == true ? "map.enableScrollWheelZoom();" : "")
+                + (this.ScrollControl == true ? "map.addControl(new GLargeMapControl3D());" : "");
+
+                if (this.enableMapTypes == true)
+                {
+                    lc2.Text += "        map.addMapType(G_PHYSICAL_MAP);"
+                        + "        var hControl = new GHierarchicalMapTypeControl();"
+                        + "        hControl.addRelationship(G_SATELLITE_MAP, G_HYBRID_MAP, 'Labels', false);"
+                        + "        map.addControl(hControl);";
+                }
+
+                lc2.Text += "        for (var i = 0; i < mapPoints.bindings.length; i++) {"
+                        + "           var point = new GLatLng(mapPoints.bindings[i].Long,mapPoints.bindings[i].Lat);"
+                        + "           var marker = createMarker(point,mapPoints.bindings[i].Title);"
+                        + "            map.addOverlay(marker);"
+                        + "        }"
+                        + "       }"
+                        + "    }"
+                        + "$(document).ready("
+                        + "     function(){"
+                        + "         initializeGMap();});"
+                        +"function createMarker(point, info) {"
+                        + "         var marker = new GMarker(point);"
+                        + "        GEvent.addListener(marker, 'click', function() {marker.openInfoWindowHtml(info);}); "
+                        + "         return marker; }"
+                        + "  </script>";
+                //add map canvas to the web part
+                Page.Header.Controls.Add(lc2);
+                Controls.Add(lc1); 
+            }
+            catch (Exception ex) { lc1.Text = ex.Message; }
+        }
+        protected override void Render(HtmlTextWriter writer)
+        {
+            base.Render(writer);
+        }
+        protected void GetListAsString(string ListName, ref  string jsArray, ref string jsCenter )
+        {
+            try
+            {
+                var webList = Microsoft.SharePoint.SPContext.Current.Web.Lists;
+                foreach (Microsoft.SharePoint.SPList l in webList)
+                {
+                    if (l.Title.ToLowerInvariant() == this.ListName.ToLowerInvariant())
+                    {
+                        jsArray += " var mapPoints = {'bindings': [";
+                        foreach (Microsoft.SharePoint.SPListItem li in l.Items)
+                        {
+                            jsArray += "{'Title' : '" + SPHttpUtility.EcmaScriptStringLiteralEncode(SPHttpUtility.HtmlEncode(li.Title.Trim())) + "','Long': '" 
+                                + SPHttpUtility.EcmaScriptStringLiteralEncode(li[LongField].ToString().Trim()) + "', 'Lat': '" 
+                                + SPHttpUtility.EcmaScriptStringLiteralEncode(li[LatField].ToString().Trim()) + "'},";
+                            if (li["IsCenter"].ToString().ToLowerInvariant() == "true")
+                            {
+                                jsCenter += "new GLatLng(parseFloat('" + SPHttpUtility.EcmaScriptStringLiteralEncode(li[LongField].ToString().Trim()) + "'),parseFloat('"
+                                         + SPHttpUtility.EcmaScriptStringLiteralEncode(li[LatField].ToString().Trim()) + "'))"; 
+                            }
+                        }
+
+                        jsArray = jsArray.TrimEnd(',');
+                        jsArray += "]};";
+                    }
+                }
+            }
+            catch (Exception)
+            {
+
+            }
+            
+        }
+    }
+}
