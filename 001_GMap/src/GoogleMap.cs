@@ -6,7 +6,6 @@ using Microsoft.SharePoint;
 using System.ComponentModel;
 using Microsoft.SharePoint.Utilities;
 using Microsoft.SharePoint.WebPartPages;
-using Microsoft.SharePoint.WebControls;
 using System.Web.UI;
 using System.Web;
 using System.Web.UI.WebControls.WebParts;

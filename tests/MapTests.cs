@@ -1,0 +1,116 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Web.UI;
+using System.Web.UI.HtmlControls;
+using System.Web.UI.WebControls;
+using Microsoft.SharePoint;
+using Xunit;
+
+// Each test sets the static SPContext.Current, so they all stay in this one class (one xunit collection).
+public class MapTests
+{
+    // Mono's System.Web throws NotImplementedException from WebPart.Direction, which rendering reads.
+    class GoogleMap : GMap.GoogleMap
+    {
+        public override ContentDirection Direction { get { return ContentDirection.NotSet; } set { } }
+    }
+
+    readonly Page page = new Page();
+    readonly HtmlForm form = new HtmlForm();
+    readonly HtmlHead head = new HtmlHead();
+    readonly SPWeb web = new SPWeb();
+
+    public MapTests()
+    {
+        page.Controls.Add(head);
+        page.Controls.Add(form);
+        // Page.Header is set by the head's OnInit, as a served page runs it
+        typeof(HtmlHead).GetMethod("OnInit", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(head, new object[] { EventArgs.Empty });
+        SPContext.Current = new SPContext { Web = web };
+    }
+
+    SPList AddList(string title, string latField, string longField, params string[] rows)
+    {
+        var list = new SPList { Title = title };
+        foreach (string row in rows)
+        {
+            string[] values = row.Split(',');
+            var item = new SPListItem();
+            item["Title"] = values[0];
+            item[latField] = values[1];
+            item[longField] = values[2];
+            item["IsCenter"] = values[3];
+            list.Items.Add(item);
+        }
+        web.Lists.Add(list);
+        return list;
+    }
+
+    static string Render(Control control)
+    {
+        var writer = new StringWriter();
+        control.RenderControl(new HtmlTextWriter(writer));
+        return writer.ToString();
+    }
+
+    string RenderGoogleMap(GoogleMap map)
+    {
+        form.Controls.Add(map);
+        map.FindControl("none"); // runs the part's own CreateChildControls
+        return Render(form);
+    }
+
+    [Theory]
+    [InlineData(null, "13")]
+    [InlineData("5", "5")]
+    public void GoogleMapDrawsEveryItemCentredOnTheIsCenterItem(string zoomLevel, string expectedZoom)
+    {
+        AddList("Google Map List", "Latitude", "Longitude", "Tower,51.5,-0.12,False", "Bridge,48.85,2.35,True");
+
+        string html = RenderGoogleMap(new GoogleMap { APIKey = "key", ZoomLevel = zoomLevel });
+
+        Assert.Contains("<div id='map_canvas'", html);
+        Assert.Contains("key=key'", html);
+        Assert.Contains("{'Title' : 'Tower','Lat': '51.5' , 'Long': '-0.12'", html);
+        Assert.Contains("{'Title' : 'Bridge','Lat': '48.85' , 'Long': '2.35'", html);
+        Assert.Contains("map.setCenter(new GLatLng('48.85','2.35'), " + expectedZoom + ");", html);
+    }
+
+    [Fact]
+    public void GoogleMapWithoutIsCenterItemIsCentredOnTheFirstItem()
+    {
+        AddList("Google Map List", "Latitude", "Longitude", "Tower,51.5,-0.12,False", "Bridge,48.85,2.35,");
+
+        Assert.Contains("map.setCenter(new GLatLng('51.5','-0.12'), 13);", RenderGoogleMap(new GoogleMap { APIKey = "key" }));
+    }
+
+    [Fact]
+    public void GoogleMapWithoutApiKeyShowsApiKeyNotFound()
+    {
+        AddList("Google Map List", "Latitude", "Longitude", "Tower,51.5,-0.12,True");
+
+        string html = RenderGoogleMap(new GoogleMap());
+
+        Assert.Contains("API Key not Found!", html);
+        Assert.DoesNotContain("<div id='map_canvas'", html);
+    }
+
+    [Fact]
+    public void GoogleMapWebPartPutsTheNamedListsItemsAndCentreInThePageHead()
+    {
+        AddList("Google Map List", "Latitude", "Longitude", "Tower,51.5,-0.12,True");
+        AddList("Offices", "Lat", "Lng", "Leeds,53.8,-1.55,False", "York,53.96,-1.08,True");
+        var map = new GoogleMapWebPart.GoogleMapWebPart { ListName = "Offices", LatField = "Lat", LongField = "Lng", APIKey = "key" };
+        form.Controls.Add(map);
+        map.FindControl("none");
+
+        string script = Render(head);
+
+        Assert.Contains("<div id='map_canvas'", Render(form));
+        Assert.Contains("{'Title' : 'Leeds','Long': '-1.55', 'Lat': '53.8'}", script);
+        Assert.Contains("{'Title' : 'York','Long': '-1.08', 'Lat': '53.96'}", script);
+        Assert.DoesNotContain("Tower", script);
+        Assert.Contains("map.setCenter(new GLatLng(parseFloat(", script);
+    }
+}
