@@ -111,6 +111,7 @@ public class MapTests
         Assert.Contains("{'Title' : 'Leeds','Long': '-1.55', 'Lat': '53.8'}", script);
         Assert.Contains("{'Title' : 'York','Long': '-1.08', 'Lat': '53.96'}", script);
         Assert.DoesNotContain("Tower", script);
-        Assert.Contains("map.setCenter(new GLatLng(parseFloat(", script);
+        Assert.Contains("map.setCenter(new GLatLng(parseFloat('53.96'),parseFloat('-1.08')), 13);", script);
+        Assert.Contains("new GLatLng(mapPoints.bindings[i].Lat,mapPoints.bindings[i].Long)", script);
     }
 }

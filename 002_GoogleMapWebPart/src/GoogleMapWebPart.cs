@@ -91,7 +91,7 @@ namespace GoogleMapWebPart
                 }
 
                 lc2.Text += "        for (var i = 0; i < mapPoints.bindings.length; i++) {"
-                        + "           var point = new GLatLng(mapPoints.bindings[i].Long,mapPoints.bindings[i].Lat);"
+                        + "           var point = new GLatLng(mapPoints.bindings[i].Lat,mapPoints.bindings[i].Long);"
                         + "           var marker = createMarker(point,mapPoints.bindings[i].Title);"
                         + "            map.addOverlay(marker);"
                         + "        }"
@@ -132,8 +132,8 @@ namespace GoogleMapWebPart
                                 + SPHttpUtility.EcmaScriptStringLiteralEncode(li[LatField].ToString().Trim()) + "'},";
                             if (li["IsCenter"].ToString().ToLowerInvariant() == "true")
                             {
-                                jsCenter += "new GLatLng(parseFloat('" + SPHttpUtility.EcmaScriptStringLiteralEncode(li[LongField].ToString().Trim()) + "'),parseFloat('"
-                                         + SPHttpUtility.EcmaScriptStringLiteralEncode(li[LatField].ToString().Trim()) + "'))"; 
+                                jsCenter += "new GLatLng(parseFloat('" + SPHttpUtility.EcmaScriptStringLiteralEncode(li[LatField].ToString().Trim()) + "'),parseFloat('"
+                                         + SPHttpUtility.EcmaScriptStringLiteralEncode(li[LongField].ToString().Trim()) + "'))"; 
                             }
                         }
 
