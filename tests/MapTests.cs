@@ -1,10 +1,12 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using Microsoft.SharePoint;
+using Microsoft.SharePoint.WebPartPages;
 using Xunit;
 
 // Each test sets the static SPContext.Current, so they all stay in this one class (one xunit collection).
@@ -113,5 +115,24 @@ public class MapTests
         Assert.DoesNotContain("Tower", script);
         Assert.Contains("map.setCenter(new GLatLng(parseFloat('53.96'),parseFloat('-1.08')), 13);", script);
         Assert.Contains("new GLatLng(mapPoints.bindings[i].Lat,mapPoints.bindings[i].Long)", script);
+    }
+
+    [Fact]
+    public void CustomToolPartListsTheWebsListsAndAppliesTheChosenOneAsListName()
+    {
+        AddList("Google Map List", "Latitude", "Longitude");
+        AddList("Offices", "Lat", "Lng");
+        var map = new GoogleMapWebPart.GoogleMapWebPart { ListName = "Google Map List" };
+        var pane = new ToolPane { SelectedWebPart = map };
+        form.Controls.Add(map);
+        form.Controls.Add(pane);
+
+        var toolPart = Assert.IsType<GoogleMapWebPart.CustomToolPart>(pane.Controls[0]);
+        var lists = (DropDownList)toolPart.FindControl("ddl");
+        Assert.Equal(new[] { "Google Map List", "Offices" }, lists.Items.Cast<ListItem>().Select(item => item.Text));
+        lists.SelectedValue = "Offices";
+        toolPart.ApplyChanges();
+
+        Assert.Equal("Offices", map.ListName);
     }
 }

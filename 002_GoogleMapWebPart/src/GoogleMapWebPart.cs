@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Web.UI;
 using System.Web.UI.WebControls.WebParts;
 using Microsoft.SharePoint.WebPartPages;
@@ -110,6 +111,12 @@ namespace GoogleMapWebPart
                 Controls.Add(lc1); 
             }
             catch (Exception ex) { lc1.Text = ex.Message; }
+        }
+        public override ToolPart[] GetToolParts()
+        {
+            List<ToolPart> toolParts = new List<ToolPart>(base.GetToolParts());
+            toolParts.Add(new CustomToolPart());
+            return toolParts.ToArray();
         }
         protected override void Render(HtmlTextWriter writer)
         {

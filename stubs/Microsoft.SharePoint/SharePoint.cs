@@ -70,6 +70,8 @@ namespace Microsoft.SharePoint.WebPartPages
     {
         // Mono's System.Web throws NotImplementedException from WebPart.Direction, which rendering reads.
         public override ContentDirection Direction { get { return ContentDirection.NotSet; } set { } }
+
+        public virtual ToolPart[] GetToolParts() { return new ToolPart[0]; }
     }
 
     public class ToolPart : CompositeControl
@@ -81,5 +83,19 @@ namespace Microsoft.SharePoint.WebPartPages
     public class ToolPane : CompositeControl
     {
         public WebPart SelectedWebPart { get; set; }
+
+        // Shows the selected web part's tool parts and an Apply button that applies each of them.
+        protected override void CreateChildControls()
+        {
+            ToolPart[] toolParts = SelectedWebPart.GetToolParts();
+            foreach (ToolPart toolPart in toolParts)
+            {
+                toolPart.ParentToolPane = this;
+                Controls.Add(toolPart);
+            }
+            Button apply = new Button { ID = "apply", Text = "Apply" };
+            apply.Click += delegate { foreach (ToolPart toolPart in toolParts) toolPart.ApplyChanges(); };
+            Controls.Add(apply);
+        }
     }
 }
