@@ -32,7 +32,7 @@ public class MapTests
         SPContext.Current = new SPContext { Web = web };
     }
 
-    SPList AddList(string title, string latField, string longField, params string[] rows)
+    void AddList(string title, string latField, string longField, params string[] rows)
     {
         var list = new SPList { Title = title };
         foreach (string row in rows)
@@ -46,7 +46,6 @@ public class MapTests
             list.Items.Add(item);
         }
         web.Lists.Add(list);
-        return list;
     }
 
     static string Render(Control control)
