@@ -55,10 +55,10 @@ public class MapTests
         return writer.ToString();
     }
 
-    string RenderGoogleMap(GoogleMap map)
+    string RenderInForm(System.Web.UI.WebControls.WebParts.WebPart part)
     {
-        form.Controls.Add(map);
-        map.FindControl("none"); // runs the part's own CreateChildControls
+        form.Controls.Add(part);
+        part.FindControl("none"); // runs the part's own CreateChildControls
         return Render(form);
     }
 
@@ -69,7 +69,7 @@ public class MapTests
     {
         AddList("Google Map List", "Latitude", "Longitude", "Tower,51.5,-0.12,False", "Bridge,48.85,2.35,True");
 
-        string html = RenderGoogleMap(new GoogleMap { APIKey = "key", ZoomLevel = zoomLevel });
+        string html = RenderInForm(new GoogleMap { APIKey = "key", ZoomLevel = zoomLevel });
 
         Assert.Contains("<div id='map_canvas'", html);
         Assert.Contains("key=key'", html);
@@ -83,7 +83,7 @@ public class MapTests
     {
         AddList("Google Map List", "Latitude", "Longitude", "Tower,51.5,-0.12,False", "Bridge,48.85,2.35,");
 
-        Assert.Contains("map.setCenter(new GLatLng('51.5','-0.12'), 13);", RenderGoogleMap(new GoogleMap { APIKey = "key" }));
+        Assert.Contains("map.setCenter(new GLatLng('51.5','-0.12'), 13);", RenderInForm(new GoogleMap { APIKey = "key" }));
     }
 
     [Fact]
@@ -91,7 +91,7 @@ public class MapTests
     {
         AddList("Google Map List", "Latitude", "Longitude", "Tower,51.5,-0.12,True");
 
-        string html = RenderGoogleMap(new GoogleMap());
+        string html = RenderInForm(new GoogleMap());
 
         Assert.Contains("API Key not Found!", html);
         Assert.DoesNotContain("<div id='map_canvas'", html);
@@ -103,12 +103,9 @@ public class MapTests
         AddList("Google Map List", "Latitude", "Longitude", "Tower,51.5,-0.12,True");
         AddList("Offices", "Lat", "Lng", "Leeds,53.8,-1.55,False", "York,53.96,-1.08,True");
         var map = new GoogleMapWebPart.GoogleMapWebPart { ListName = "Offices", LatField = "Lat", LongField = "Lng", APIKey = "key" };
-        form.Controls.Add(map);
-        map.FindControl("none");
 
+        Assert.Contains("<div id='map_canvas'", RenderInForm(map));
         string script = Render(head);
-
-        Assert.Contains("<div id='map_canvas'", Render(form));
         Assert.Contains("{'Title' : 'Leeds','Long': '-1.55', 'Lat': '53.8'}", script);
         Assert.Contains("{'Title' : 'York','Long': '-1.08', 'Lat': '53.96'}", script);
         Assert.DoesNotContain("Tower", script);
