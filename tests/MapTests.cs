@@ -68,12 +68,13 @@ public class MapTests
     public void GoogleMapDrawsEveryItemCentredOnTheIsCenterItem(string zoomLevel, string expectedZoom)
     {
         AddList("Google Map List", "Latitude", "Longitude", "Tower,51.5,-0.12,False", "Bridge,48.85,2.35,True");
+        web.Lists[0].Items[0]["Description"] = "Tea & <b>cakes</b>\r\nat four";
 
         string html = RenderInForm(new GoogleMap { APIKey = "key", ZoomLevel = zoomLevel });
 
         Assert.Contains("<div id='map_canvas'", html);
         Assert.Contains("key=key'", html);
-        Assert.Contains("{'Title' : 'Tower','Lat': '51.5' , 'Long': '-0.12'", html);
+        Assert.Contains(@"{'Title' : 'Tower','Lat': '51.5' , 'Long': '-0.12', 'Description' : 'Tea &amp; &lt;b&gt;cakes&lt;/b&gt;\u003cbr/\u003eat four'", html);
         Assert.Contains("{'Title' : 'Bridge','Lat': '48.85' , 'Long': '2.35'", html);
         Assert.Contains("map.setCenter(new GLatLng('48.85','2.35'), " + expectedZoom + ");", html);
     }

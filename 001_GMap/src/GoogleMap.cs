@@ -113,6 +113,7 @@ namespace GMap
                 if (APIKey == null) { this.APIKey = ""; ltl.Text = "API Key not Found!"; }
                 if (ZoomLevel == null) { this.ZoomLevel = ""; }
                 GetListAsString(ListName, ref jsArray, ref jsCenter);
+                if (string.IsNullOrEmpty(jsCenter)) throw new Exception("List not Found or empty!");
                 MapScript.Text = "<script src='http://maps.google.com/maps?file=api&amp;v=2&amp;key=" + APIKey.Trim() + "' type='text/javascript'></script>" +
                     "<script type='text/javascript'>" +
                     "    function initializeGMap() " +
@@ -174,7 +175,8 @@ namespace GMap
                             string Title = (item["Title"] == null) ? "" : item["Title"].ToString();
                             string Latitude = (item["Latitude"] == null) ? "" : item["Latitude"].ToString();
                             string Longitude = (item["Longitude"] == null) ? "" : item["Longitude"].ToString();
-                            string Description = (item["Description"] == null) ? "" : item["Description"].ToString().Replace("\r\n", "<br/>").Replace("\r\n", "<br/>");
+                            // the popup shows Description as HTML after unescape(), so it is HTML-encoded, '%' too
+                            string Description = (item["Description"] == null) ? "" : SPHttpUtility.HtmlEncode(item["Description"].ToString()).Replace("%", "&#37;").Replace("\r\n", "<br/>").Replace("\r\n", "<br/>");
                             string IsCenter = (item["IsCenter"] == null) ? "" : item["IsCenter"].ToString().ToLower();
                             jsArray += "{'Title' : '" + SPHttpUtility.EcmaScriptStringLiteralEncode(SPHttpUtility.HtmlEncode(Title)) + "'," +
                                 "'Lat': '" + SPHttpUtility.EcmaScriptStringLiteralEncode(Latitude) + "' , " +
@@ -187,7 +189,7 @@ namespace GMap
                             }
 
                         }
-                        if (string.IsNullOrEmpty(jsCenter) && list.Items[0] != null)
+                        if (string.IsNullOrEmpty(jsCenter) && list.Items.Count > 0)
                         {
                             string Latitude = (list.Items[0]["Latitude"] == null) ? "" : list.Items[0]["Latitude"].ToString();
                             string Longitude = (list.Items[0]["Longitude"] == null) ? "" : list.Items[0]["Longitude"].ToString();
@@ -206,7 +208,7 @@ namespace GMap
             }
             catch (Exception)
             {
-
+                throw;
             }
         }
     }
