@@ -37,12 +37,11 @@ public class MapTests
         var list = new SPList { Title = title };
         foreach (string row in rows)
         {
+            string[] fields = { "Title", latField, longField, "IsCenter" };
             string[] values = row.Split(',');
             var item = new SPListItem();
-            item["Title"] = values[0];
-            item[latField] = values[1];
-            item[longField] = values[2];
-            item["IsCenter"] = values[3];
+            for (int i = 0; i < fields.Length; i++)
+                if (values[i] != "") item[fields[i]] = values[i]; // an empty field reads as null, as in SharePoint
             list.Items.Add(item);
         }
         web.Lists.Add(list);
@@ -102,16 +101,37 @@ public class MapTests
     public void GoogleMapWebPartPutsTheNamedListsItemsAndCentreInThePageHead()
     {
         AddList("Google Map List", "Latitude", "Longitude", "Tower,51.5,-0.12,True");
-        AddList("Offices", "Lat", "Lng", "Leeds,53.8,-1.55,False", "York,53.96,-1.08,True");
+        AddList("Offices", "Lat", "Lng", "Leeds,53.8,-1.55,", "York,53.96,-1.08,True", "Hull,53.74,-0.33,True");
         var map = new GoogleMapWebPart.GoogleMapWebPart { ListName = "Offices", LatField = "Lat", LongField = "Lng", APIKey = "key" };
 
         Assert.Contains("<div id='map_canvas'", RenderInForm(map));
         string script = Render(head);
         Assert.Contains("{'Title' : 'Leeds','Long': '-1.55', 'Lat': '53.8'}", script);
-        Assert.Contains("{'Title' : 'York','Long': '-1.08', 'Lat': '53.96'}", script);
+        Assert.Contains("{'Title' : 'York','Long': '-1.08', 'Lat': '53.96'},{'Title' : 'Hull','Long': '-0.33', 'Lat': '53.74'}]};", script);
         Assert.DoesNotContain("Tower", script);
         Assert.Contains("map.setCenter(new GLatLng(parseFloat('53.96'),parseFloat('-1.08')), 13);", script);
         Assert.Contains("new GLatLng(mapPoints.bindings[i].Lat,mapPoints.bindings[i].Long)", script);
+    }
+
+    [Fact]
+    public void GoogleMapWebPartWithoutIsCenterItemIsCentredOnTheFirstItem()
+    {
+        AddList("Offices", "Lat", "Lng", "Leeds,53.8,-1.55,False", "York,53.96,-1.08,False");
+
+        RenderInForm(new GoogleMapWebPart.GoogleMapWebPart { ListName = "Offices", LatField = "Lat", LongField = "Lng" });
+
+        Assert.Contains("map.setCenter(new GLatLng(parseFloat('53.8'),parseFloat('-1.55')), 13);", Render(head));
+    }
+
+    [Fact]
+    public void GoogleMapWebPartWithoutTheNamedListShowsListNotFoundAndNoMapScript()
+    {
+        AddList("Google Map List", "Latitude", "Longitude", "Tower,51.5,-0.12,True");
+
+        string html = RenderInForm(new GoogleMapWebPart.GoogleMapWebPart { ListName = "Offices", LatField = "Lat", LongField = "Lng" });
+
+        Assert.Contains("List not Found or empty!", html);
+        Assert.DoesNotContain("map.setCenter", Render(head));
     }
 
     [Fact]

@@ -71,6 +71,7 @@ namespace GoogleMapWebPart
                 lc1.Text = "<div id='map_canvas' style='width:" + width + "; height:" + height + ";'></div>";
                 //Build JavaScript object
                 GetListAsString(ListName, ref jsArray, ref jsCenter);
+                if (string.IsNullOrEmpty(jsCenter)) throw new Exception("List not Found or empty!");
                 //build Map from object
                 lc2.Text = "<script src='http://maps.google.com/maps?file=api&amp;v=2&amp;key=" + APIKey 
                 + "' type='text/javascript'></script><script type='text/javascript'>"
@@ -110,7 +111,7 @@ namespace GoogleMapWebPart
                 Page.Header.Controls.Add(lc2);
                 Controls.Add(lc1); 
             }
-            catch (Exception ex) { lc1.Text = ex.Message; }
+            catch (Exception ex) { lc1.Text = ex.Message; Controls.Add(lc1); }
         }
         public override ToolPart[] GetToolParts()
         {
@@ -135,13 +136,18 @@ namespace GoogleMapWebPart
                         foreach (Microsoft.SharePoint.SPListItem li in l.Items)
                         {
                             jsArray += "{'Title' : '" + SPHttpUtility.EcmaScriptStringLiteralEncode(SPHttpUtility.HtmlEncode(li.Title.Trim())) + "','Long': '" 
-                                + SPHttpUtility.EcmaScriptStringLiteralEncode(li[LongField].ToString().Trim()) + "', 'Lat': '" 
-                                + SPHttpUtility.EcmaScriptStringLiteralEncode(li[LatField].ToString().Trim()) + "'},";
-                            if (li["IsCenter"].ToString().ToLowerInvariant() == "true")
+                                + SPHttpUtility.EcmaScriptStringLiteralEncode(Convert.ToString(li[LongField]).Trim()) + "', 'Lat': '" 
+                                + SPHttpUtility.EcmaScriptStringLiteralEncode(Convert.ToString(li[LatField]).Trim()) + "'},";
+                            if (string.IsNullOrEmpty(jsCenter) && Convert.ToString(li["IsCenter"]).ToLowerInvariant() == "true")
                             {
-                                jsCenter += "new GLatLng(parseFloat('" + SPHttpUtility.EcmaScriptStringLiteralEncode(li[LatField].ToString().Trim()) + "'),parseFloat('"
-                                         + SPHttpUtility.EcmaScriptStringLiteralEncode(li[LongField].ToString().Trim()) + "'))"; 
+                                jsCenter += "new GLatLng(parseFloat('" + SPHttpUtility.EcmaScriptStringLiteralEncode(Convert.ToString(li[LatField]).Trim()) + "'),parseFloat('"
+                                         + SPHttpUtility.EcmaScriptStringLiteralEncode(Convert.ToString(li[LongField]).Trim()) + "'))"; 
                             }
+                        }
+                        if (string.IsNullOrEmpty(jsCenter) && l.Items.Count > 0)
+                        {
+                            jsCenter += "new GLatLng(parseFloat('" + SPHttpUtility.EcmaScriptStringLiteralEncode(Convert.ToString(l.Items[0][LatField]).Trim()) + "'),parseFloat('"
+                                     + SPHttpUtility.EcmaScriptStringLiteralEncode(Convert.ToString(l.Items[0][LongField]).Trim()) + "'))";
                         }
 
                         jsArray = jsArray.TrimEnd(',');
@@ -151,7 +157,7 @@ namespace GoogleMapWebPart
             }
             catch (Exception)
             {
-
+                throw;
             }
             
         }
