@@ -176,7 +176,7 @@ namespace GMap
                             string Latitude = (item["Latitude"] == null) ? "" : item["Latitude"].ToString();
                             string Longitude = (item["Longitude"] == null) ? "" : item["Longitude"].ToString();
                             // the popup shows Description as HTML after unescape(), so it is HTML-encoded, '%' too
-                            string Description = (item["Description"] == null) ? "" : SPHttpUtility.HtmlEncode(item["Description"].ToString()).Replace("%", "&#37;").Replace("\r\n", "<br/>").Replace("\r\n", "<br/>");
+                            string Description = (item["Description"] == null) ? "" : SPHttpUtility.HtmlEncode(item["Description"].ToString()).Replace("%", "&#37;").Replace("\r\n", "<br/>");
                             string IsCenter = (item["IsCenter"] == null) ? "" : item["IsCenter"].ToString().ToLower();
                             jsArray += "{'Title' : '" + SPHttpUtility.EcmaScriptStringLiteralEncode(SPHttpUtility.HtmlEncode(Title)) + "'," +
                                 "'Lat': '" + SPHttpUtility.EcmaScriptStringLiteralEncode(Latitude) + "' , " +
