@@ -60,20 +60,20 @@ namespace GoogleMapWebPart
         protected override void CreateChildControls()
         {
             base.CreateChildControls();
-            LiteralControl lc1 = new LiteralControl();
-            LiteralControl lc2 = new LiteralControl();
+            LiteralControl mapCanvas = new LiteralControl();
+            LiteralControl mapScript = new LiteralControl();
             try
             {
                 //Web Part Properties
                 string height = this.Height.ToString() == "" ? "300px" : this.Height.ToString();
                 string width = this.Width.ToString() == "" ? "100%" : this.Width.ToString();
                 //Create Map Div
-                lc1.Text = "<div id='map_canvas' style='width:" + width + "; height:" + height + ";'></div>";
+                mapCanvas.Text = "<div id='map_canvas' style='width:" + width + "; height:" + height + ";'></div>";
                 //Build JavaScript object
                 GetListAsString(ListName, ref jsArray, ref jsCenter);
                 if (string.IsNullOrEmpty(jsCenter)) throw new Exception("List not Found or empty!");
                 //build Map from object
-                lc2.Text = "<script src='http://maps.google.com/maps?file=api&amp;v=2&amp;key=" + APIKey 
+                mapScript.Text = "<script src='http://maps.google.com/maps?file=api&amp;v=2&amp;key=" + APIKey 
                 + "' type='text/javascript'></script><script type='text/javascript'>"
                 +"    function initializeGMap() " 
                 +"    {"
@@ -86,13 +86,13 @@ namespace GoogleMapWebPart
 
                 if (this.enableMapTypes == true)
                 {
-                    lc2.Text += "        map.addMapType(G_PHYSICAL_MAP);"
+                    mapScript.Text += "        map.addMapType(G_PHYSICAL_MAP);"
                         + "        var hControl = new GHierarchicalMapTypeControl();"
                         + "        hControl.addRelationship(G_SATELLITE_MAP, G_HYBRID_MAP, 'Labels', false);"
                         + "        map.addControl(hControl);";
                 }
 
-                lc2.Text += "        for (var i = 0; i < mapPoints.bindings.length; i++) {"
+                mapScript.Text += "        for (var i = 0; i < mapPoints.bindings.length; i++) {"
                         + "           var point = new GLatLng(mapPoints.bindings[i].Lat,mapPoints.bindings[i].Long);"
                         + "           var marker = createMarker(point,mapPoints.bindings[i].Title);"
                         + "            map.addOverlay(marker);"
@@ -108,10 +108,10 @@ namespace GoogleMapWebPart
                         + "         return marker; }"
                         + "  </script>";
                 //add map canvas to the web part
-                Page.Header.Controls.Add(lc2);
-                Controls.Add(lc1); 
+                Page.Header.Controls.Add(mapScript);
+                Controls.Add(mapCanvas); 
             }
-            catch (Exception ex) { lc1.Text = ex.Message; Controls.Add(lc1); }
+            catch (Exception ex) { mapCanvas.Text = ex.Message; Controls.Add(mapCanvas); }
         }
         public override ToolPart[] GetToolParts()
         {
